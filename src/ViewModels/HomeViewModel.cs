@@ -89,7 +89,7 @@ namespace PSTCompress.ViewModels
                                     Size = FormatFileSize(fileInfo.Length),
                                     ModificationDate = fileInfo.LastWriteTime.ToString("dd-MM-yyyy hh:mm:ss tt"),
                                     IsSelected = true,
-                                    Kind = extension == ".pst" ? FileKind.PST : FileKind.MediaFile
+                                    Kind = extension == ".pst" ? FileKind.Pst : FileKind.Video
                                 };
 
                                 if (extension == ".pst")
@@ -195,7 +195,7 @@ namespace PSTCompress.ViewModels
                                     Size = FormatFileSize(fileInfo.Length),
                                     ModificationDate = fileInfo.LastWriteTime.ToString("dd-MM-yyyy hh:mm:ss tt"),
                                     IsSelected = true,
-                                    Kind = extension == ".pst" ? FileKind.PST : FileKind.MediaFile
+                                    Kind = extension == ".pst" ? FileKind.Pst : FileKind.Video
                                 };
 
                                 if (extension == ".pst")
