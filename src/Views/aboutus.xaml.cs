@@ -20,6 +20,9 @@ public partial class aboutus : Window
         // Throws UriFormatException if HomeLink is not an absolute URI, so the dialog fails to
         // construct.
         var uri = new Uri(CToolDetails.HomeLink.ToString());
+        WebsiteHyperlink.NavigateUri = uri;
+        tbWebsiteLink.Text = CToolDetails.HomeLink;
+        Copyright.Text = CToolDetails.Copyright;
         SalesLink.Text = CToolDetails.SalesLink;
         SupportLink.Text = CToolDetails.SupportLink;
     }
