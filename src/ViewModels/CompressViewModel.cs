@@ -1142,6 +1142,9 @@ namespace PSTCompress.ViewModels
                     if (IsDupFieldSelected("Calendar", "Start Date"))
                         parts.Add("START:" + GetItemDate(msg).ToString("yyyy-MM-dd HH:mm:ss"));
 
+                    if (IsDupFieldSelected("Calendar", "End Date") && msg.ToMapiMessageItem() is MapiCalendar calendar)
+                        parts.Add("END:" + calendar.EndDate.ToString("yyyy-MM-dd HH:mm:ss"));
+
                     if (IsDupFieldSelected("Calendar", "Attachment"))
                         parts.Add("ATT:" + (msg.Attachments?.Count.ToString() ?? "0"));
 
@@ -1394,14 +1397,13 @@ namespace PSTCompress.ViewModels
                     // if the list itself yields an empty entry.
                     bool extMatched = types.Contains(ext);
 
-                    // In this method the include option sets the match to the opposite of the
-                    // extension test, so with include set, attachments whose type is listed stay
-                    // in the item and the others are removed.
+                    // With include, attachments whose type is listed match and are removed; with
+                    // exclude, the unlisted ones are.
                     if (_isIncludeFileTypeChecked)
-                        typeRuleMatched = !extMatched;
+                        typeRuleMatched = extMatched;
 
                     if (_isExcludeFileTypeChecked)
-                        typeRuleMatched = extMatched;
+                        typeRuleMatched = !extMatched;
                 }
 
                 // An attachment is removed only when every enabled rule matches; a rule that is
@@ -1459,9 +1461,8 @@ namespace PSTCompress.ViewModels
 
                     bool extMatched = types.Contains(ext);
 
-                    // Here include means a listed extension counts as matched, the reverse of the
-                    // sense used when removing, so this count and the removed set can differ when
-                    // a type filter is on.
+                    // Include means a listed extension matches, as in RemoveOnlyMatchedAttachments,
+                    // so the count is of the attachments that are removed.
                     if (_isIncludeFileTypeChecked)
                         typeRuleMatched = extMatched;
 

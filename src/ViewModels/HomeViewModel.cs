@@ -36,11 +36,14 @@ namespace PSTCompress.ViewModels
         public RelayCommand RemoveAllCommand { get; set; }
         public RelayCommand NextCommand { get; set; }
         /// <summary>
-        /// Used only by the folder scan; the file dialog has its own filter with "All Files", so a
-        /// PST can come in only through that dialog.
+        /// Used only by the folder scan, which takes PST files as well as media files; the file
+        /// dialog has its own filter, where a PST is picked through "All Files".
         /// </summary>
         private static readonly string[] SupportedExtensions = new[]
         {
+    // PST
+    ".pst",
+
     // VIDEO
     ".mp4",".mkv",".avi",".mov",".wmv",".flv",".webm",".mpeg",".mpg",
     ".ts",".tp",".m2ts",".m2t",".mts",".vob",".ogv",".m2v",".m1v",

@@ -284,14 +284,10 @@ namespace PSTCompress.ViewModels
                             return;
                         }
 
-                        MainViewModel.Instance.CurrentView = new CompressViewModel(
+                        MainViewModel.Instance.SummaryPage = new SummaryViewModel(
                       pstOnlyFiles, Nodes, _destinationPath, IsRemoveAttachments, IsRemoveAndSaveAttachments,
-                      IsCompressAttachments, IsRemoveAndCompressAttachments, EmptyDeletedItemsFolder, EmptyJunkItemsFolder,
-                      true, true, true, true, true,  // Removed, RemovedWithAttachments, HideSensitive, DeleteDuplicates, CompressDuplicates
-                      new List<SummaryViewModel.DateRangeModel>(), false, // SelectedYearRanges, EnableYearRange
-                      true, false, 1.0, "MB", // SkipLargeFilesEnabled, SkipLargeFilesNone, FileSizeValue, FileSizeUnit
-                      false, true, false, "", // RedactTextPI, RedactSelectivePI, RedactHashPI, RedactSpecificTextPI
-                      false, false, new Dictionary<string, List<string>>()); // UseDataMarkers, RemoveTempFiles, ParseAndRedactData
+                      IsCompressAttachments, IsRemoveAndCompressAttachments, EmptyDeletedItemsFolder, EmptyJunkItemsFolder);
+                        MainViewModel.Instance.CurrentView = MainViewModel.Instance.SummaryPage;
 
                         if (string.IsNullOrWhiteSpace(DestinationPath))
                         {
@@ -489,8 +485,57 @@ namespace PSTCompress.ViewModels
                 }
 
                 Nodes.Add(root);
+
+                // Each selected PST gets a root node named after the file, holding its store's folders.
+                foreach (var pst in _selectedFiles.Where(f => f.Kind == FileKind.Pst))
+                {
+                    try
+                    {
+                        using (var storage = PersonalStorage.FromFile(pst.Path))
+                        {
+                            var pstNode = new SourceNode
+                            {
+                                Name = pst.FileName,
+                                IsSelected = true,
+                                ShowCount = false,
+                                IconPath = GetFolderIconPath(null),
+                                IsExpanded = true
+                            };
+                            AddFolderNodes(pstNode, storage.RootFolder, pst.Path);
+                            Nodes.Add(pstNode);
+                        }
+                    }
+                    catch (Exception ex) { CLogger.GetObject().WriteLog(pst.Path + ": " + ex.Message, 600, "LoadSelectedFilesInTreeView"); }
+                }
             }
             catch (Exception ex) { CLogger.GetObject().WriteLog(ex.Message, 600, "LoadSelectedFilesInTreeView"); }
+        }
+
+        /// <summary>
+        /// Adds a node for each wanted subfolder, at every depth. FolderPath is the PST file path
+        /// then each folder name, joined with '\'; ItemCount is the folder's own items only, since
+        /// CompressViewModel adds up every selected node.
+        /// </summary>
+        private void AddFolderNodes(SourceNode parent, FolderInfo folder, string folderPath)
+        {
+            foreach (FolderInfo sub in GetSafeSubFolders(folder))
+            {
+                if (IsUnwantedFolder(sub.DisplayName))
+                    continue;
+
+                var node = new SourceNode
+                {
+                    Name = sub.DisplayName,
+                    FolderPath = folderPath + "\\" + sub.DisplayName,
+                    FolderInfo = sub,
+                    ItemCount = GetFolderOwnItemCount(sub),
+                    IconPath = GetFolderIconPath(sub.DisplayName),
+                    IsSelected = true,
+                    ShowCount = true
+                };
+                AddFolderNodes(node, sub, node.FolderPath);
+                parent.Children.Add(node);
+            }
         }
         private string GetFolderIconPath(string folderName)
         {
