@@ -8,13 +8,9 @@ namespace Xabe.FFmpeg
     /// </summary>
     public class ConversionException : Exception
     {
-        public ConversionException(string message, string arguments, Exception innerException = null)
+        public ConversionException(string message, Exception innerException = null)
             : base(message, innerException)
         {
-            Arguments = arguments;
         }
-
-        /// <summary>The argument line ffmpeg was run with.</summary>
-        public string Arguments { get; }
     }
 }

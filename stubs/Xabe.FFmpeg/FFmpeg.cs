@@ -60,7 +60,7 @@ namespace Xabe.FFmpeg
         public static async Task<IMediaInfo> GetMediaInfo(string fileName)
         {
             IMediaAnalysis analysis = await FFProbe.AnalyseAsync(fileName).ConfigureAwait(false);
-            return new MediaInfo(fileName, analysis);
+            return new MediaInfo(analysis);
         }
 
         /// <summary>

@@ -42,21 +42,6 @@ namespace Xabe.FFmpeg
         /// Runs ffmpeg. Throws <see cref="OperationCanceledException"/> after killing ffmpeg when
         /// the token is cancelled, and <see cref="ConversionException"/> when ffmpeg fails.
         /// </summary>
-        Task<IConversionResult> Start(CancellationToken cancellationToken);
-    }
-
-    /// <summary>
-    /// Outcome of a finished conversion.
-    /// </summary>
-    public interface IConversionResult
-    {
-        DateTime StartTime { get; }
-
-        DateTime EndTime { get; }
-
-        TimeSpan Duration { get; }
-
-        /// <summary>The argument line ffmpeg was run with.</summary>
-        string Arguments { get; }
+        Task Start(CancellationToken cancellationToken);
     }
 }

@@ -1,5 +1,4 @@
 // Replacement for the Xabe.FFmpeg library: media information types, filled from FFMpegCore's probe result.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using FFMpegCore;
@@ -11,12 +10,6 @@ namespace Xabe.FFmpeg
     /// </summary>
     public interface IMediaInfo
     {
-        /// <summary>Path of the probed file.</summary>
-        string Path { get; }
-
-        /// <summary>Length of the media as reported by ffprobe.</summary>
-        TimeSpan Duration { get; }
-
         IEnumerable<IVideoStream> VideoStreams { get; }
 
         IEnumerable<IAudioStream> AudioStreams { get; }
@@ -39,8 +32,6 @@ namespace Xabe.FFmpeg
     /// </summary>
     public interface IAudioStream
     {
-        /// <summary>ffprobe codec name, e.g. "aac".</summary>
-        string Codec { get; }
     }
 
     /// <summary>
@@ -54,24 +45,18 @@ namespace Xabe.FFmpeg
 
     internal sealed class MediaInfo : IMediaInfo
     {
-        public MediaInfo(string path, IMediaAnalysis analysis)
+        public MediaInfo(IMediaAnalysis analysis)
         {
-            Path = path;
-            Duration = analysis.Duration;
             VideoStreams = analysis.VideoStreams
                 .Select(s => (IVideoStream)new VideoStreamInfo(s.Width ?? 0, s.Height ?? 0))
                 .ToList();
             AudioStreams = analysis.AudioStreams
-                .Select(s => (IAudioStream)new AudioStreamInfo(s.CodecName))
+                .Select(s => (IAudioStream)new AudioStreamInfo())
                 .ToList();
             SubtitleStreams = analysis.SubtitleStreams
                 .Select(s => (ISubtitleStream)new SubtitleStreamInfo(s.CodecName))
                 .ToList();
         }
-
-        public string Path { get; }
-
-        public TimeSpan Duration { get; }
 
         public IEnumerable<IVideoStream> VideoStreams { get; }
 
@@ -95,12 +80,6 @@ namespace Xabe.FFmpeg
 
     internal sealed class AudioStreamInfo : IAudioStream
     {
-        public AudioStreamInfo(string codec)
-        {
-            Codec = codec;
-        }
-
-        public string Codec { get; }
     }
 
     internal sealed class SubtitleStreamInfo : ISubtitleStream

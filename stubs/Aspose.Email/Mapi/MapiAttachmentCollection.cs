@@ -1,5 +1,4 @@
 // Stand-in for the Aspose.Email PST library: the attachments of a message.
-using System.Collections;
 using System.Collections.Generic;
 using Aspose.Email.Storage.Pst;
 
@@ -8,7 +7,7 @@ namespace Aspose.Email.Mapi
     /// <summary>
     /// The attachments of a message; changes go straight into that message.
     /// </summary>
-    public class MapiAttachmentCollection : IEnumerable<MapiAttachment>
+    public class MapiAttachmentCollection
     {
         private readonly List<AttachmentData> _items;
 
@@ -43,19 +42,6 @@ namespace Aspose.Email.Mapi
         public void Add(string name, byte[] data)
         {
             _items.Add(new AttachmentData { FileName = name, LongFileName = name, Data = data });
-        }
-
-        public IEnumerator<MapiAttachment> GetEnumerator()
-        {
-            foreach (AttachmentData item in _items)
-            {
-                yield return new MapiAttachment(item);
-            }
-        }
-
-        IEnumerator IEnumerable.GetEnumerator()
-        {
-            return GetEnumerator();
         }
     }
 }

@@ -16,11 +16,6 @@ namespace Aspose.Email.Storage.Pst
             _folders = folders;
         }
 
-        public int Count
-        {
-            get { return _folders.Count; }
-        }
-
         public IEnumerator<FolderInfo> GetEnumerator()
         {
             return _folders.GetEnumerator();

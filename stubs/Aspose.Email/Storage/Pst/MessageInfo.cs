@@ -11,11 +11,6 @@ namespace Aspose.Email.Storage.Pst
             Data = data;
         }
 
-        public string Subject
-        {
-            get { return Data.Subject; }
-        }
-
         internal MessageData Data { get; }
     }
 }
