@@ -75,6 +75,10 @@ namespace PSTCompress.Services
 
             int lastReportedProgress = 0;
 			bool isAnimating = false;
+			// Set under progressLock once the conversion has ended, so no stepped report can
+			// follow the final 100.
+			bool isFinished = false;
+			object progressLock = new object();
 
 			// Progress events can arrive faster than the stepped animation; isAnimating drops
 			// overlapping events instead of queueing them, so some updates are skipped.
@@ -93,7 +97,11 @@ namespace PSTCompress.Services
 					for (int i = lastReportedProgress; i <= target; i++)
 					{
 						if (cancellationToken.IsCancellationRequested) return;
-						progress?.Report(i);
+						lock (progressLock)
+						{
+							if (isFinished) return;
+							progress?.Report(i);
+						}
 						try { await Task.Delay(2, cancellationToken); } catch (TaskCanceledException) { return; }
 					}
 					// Max keeps the bar from moving backwards if a later event reports a lower
@@ -154,6 +162,10 @@ namespace PSTCompress.Services
             if (!File.Exists(outputFile))
                 throw new Exception($"FFmpeg finished but the output file was not created.\n\nExpected:\n{outputFile}");
 
+            lock (progressLock)
+            {
+                isFinished = true;
+            }
             // Unlike the OnProgress handler, this call does not check progress for null.
             progress.Report(100);
         }

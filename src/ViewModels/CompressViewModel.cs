@@ -1271,8 +1271,8 @@ namespace PSTCompress.ViewModels
 
             string body = msg.Body;
 
-            // Markers are tried in this order and the first one found cuts the body; a later
-            // marker that appears earlier in the text is not looked at.
+            // Markers are tried in this order and the first one found at the start of a line cuts
+            // the body; a later marker that appears earlier in the text is not looked at.
             string[] markers =
             {
                 "-----Original Message-----",
@@ -1283,11 +1283,11 @@ namespace PSTCompress.ViewModels
 
             foreach (string marker in markers)
             {
-                int markerIndex = body.IndexOf(marker, StringComparison.OrdinalIgnoreCase);
+                int markerIndex = body.IndexOf("\n" + marker, StringComparison.OrdinalIgnoreCase);
 
-                // A marker at index 0 is ignored, so a body that begins with a marker stays whole
-                // instead of becoming empty.
-                if (markerIndex > 0)
+                // Only a marker after a line break counts, so a body that begins with a marker stays
+                // whole instead of becoming empty.
+                if (markerIndex >= 0)
                 {
                     msg.Body = body.Substring(0, markerIndex).Trim();
                     return;

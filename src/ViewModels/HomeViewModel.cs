@@ -294,11 +294,12 @@ namespace PSTCompress.ViewModels
                 MainViewModel.Instance.CurrentView = MainViewModel.Instance.ViewPage;
             });
 
-            // Keeps IsFilesEmpty and the enablement of Remove and Remove All in step with the
-            // list.
+            // Keeps IsFilesEmpty, IsAllSelected and the enablement of Remove and Remove All in
+            // step with the list.
             PstFiles.CollectionChanged += (s, e) =>
             {
                 OnPropertyChanged(nameof(IsFilesEmpty));
+                RefreshIsAllSelected();
                 CommandManager.InvalidateRequerySuggested();
             };
         }

@@ -149,6 +149,12 @@ namespace PSTCompress.ViewModels
                 {
                     IsVideoSelected = false;
                     IsAudioSelected = false;
+                    // The device shown takes its preset now, as a change of SelectedDevice does.
+                    if (DevicePresets.TryGetValue(SelectedDevice, out var preset))
+                    {
+                        SelectedFormat = preset.Format;
+                        SelectedResolution = preset.Resolution;
+                    }
                     OnPropertyChanged(nameof(ShowOutputFormats));
                     OnPropertyChanged(nameof(ShowResolutionSettings));
                     OnPropertyChanged(nameof(ShowDvStandardSettings));

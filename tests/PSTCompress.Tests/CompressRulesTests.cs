@@ -66,6 +66,19 @@ namespace PSTCompress.Tests
             Assert.Equal(keys[0], keys[2]);
         }
 
+        [Theory]
+        [InlineData("Shall we meet at noon tomorrow? The usual place.", "Shall we meet at noon tomorrow? The usual place.")]
+        [InlineData("Hi team,\nPlease find the report attached. Comments on the numbers are welcome.\nAnn", "Hi team,\nPlease find the report attached. Comments on the numbers are welcome.\nAnn")]
+        [InlineData("Thanks, looks good to me.\n\nOn Tue, Mar 5, 2024 at 10:00 AM Ann Smith <ann@example.com> wrote:\n> Hi team,", "Thanks, looks good to me.")]
+        public void ReplyTextIsCutOnlyAtAMarkerThatBeginsALine(string body, string trimmed)
+        {
+            MapiMessage message = Messages(new { MessageClass = "IPM.Note", Body = body }).Single();
+
+            Call(WithOptions(), "RemoveReplyText", message);
+
+            Assert.Equal(trimmed, message.Body);
+        }
+
         [Fact]
         public void ADateRangeKeepsItsWholeEndDayAndNothingAfter()
         {

@@ -29,6 +29,19 @@ namespace PSTCompress.Tests
         }
 
         [Fact]
+        public void TickingDeviceAppliesThePresetOfTheDeviceShown()
+        {
+            var viewModel = CreateViewModel();
+            viewModel.IsVideoSelected = true;
+            viewModel.SelectedFormat = "avi";
+
+            viewModel.IsDeviceSelected = true;
+
+            Assert.Equal("mp4", viewModel.SelectedFormat);
+            Assert.Equal("1920x1080 (1080p)", viewModel.SelectedResolution);
+        }
+
+        [Fact]
         public void AudioModeOffersMp3BitratesAndOneSelectedItem()
         {
             var viewModel = CreateViewModel();
