@@ -61,9 +61,9 @@ namespace PSTCompress.Services
             await FFmpeg.GetMediaInfo(inputFile);
 
             string? outputDir = Path.GetDirectoryName(outputFile);
-            // GetDirectoryName returns null or empty for a bare file name; in that case
-            // Directory.Exists is false and CreateDirectory is called with that value.
-            if (!Directory.Exists(outputDir))
+            // GetDirectoryName returns null or empty for a bare file name, which is written to the
+            // current folder, so no folder is created for it.
+            if (!string.IsNullOrEmpty(outputDir) && !Directory.Exists(outputDir))
                 Directory.CreateDirectory(outputDir!);
 
             // Extension without the dot decides the codec branch; an output with no extension
@@ -270,7 +270,7 @@ namespace PSTCompress.Services
 				if (resolution == "Original" && !isTsSource)
 					return $"-map 0 -c copy";
 
-				return $"{videoFilter}-map 0:v:0 -map 0:a:0 " +
+				return $"{videoFilter}-map 0:v:0 -map 0:a:0? " +
 					   $"-r 30 -vsync cfr " +
 					   $"-c:v mpeg2video -q:v 4 " +
 					   $"-threads 0 -c:a ac3 -b:a 384k -ar 48000 -ac 2";
@@ -284,7 +284,7 @@ namespace PSTCompress.Services
 				if (resolution == "Original" && !isTpReencodeSource)
 					return "-map 0 -c copy -f mpegts";
 
-				return $"{videoFilter}-map 0:v:0 -map 0:a:0 " +
+				return $"{videoFilter}-map 0:v:0 -map 0:a:0? " +
 					   $"-c:v mpeg2video -q:v 4 " +
 					   $"-threads 0 -c:a ac3 -b:a 384k -ar 48000 -ac 2 -f mpegts";
 			}
@@ -314,7 +314,7 @@ namespace PSTCompress.Services
 						   "-af aresample=async=1:first_pts=0 -ar 48000 -ac 2 -c:a pcm_s16le -shortest -f dv";
 				else
 					return "-vf scale=720:480,fps=30000/1001,setsar=8/9 -c:v dvvideo -pix_fmt yuv411p " +
-						   "-ar 48000 -ac 2 -c:a pcm_s16le -f avi -y";
+						   "-ar 48000 -ac 2 -c:a pcm_s16le -f dv -y";
 
 			case "3gp":
 			case "3g2":

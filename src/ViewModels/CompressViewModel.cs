@@ -297,15 +297,15 @@ namespace PSTCompress.ViewModels
                         gridRow.Status = "Processing";
                     });
 
-                    // A time stamp to the second goes into the name, so reruns do not clash unless
-                    // two happen within one second.
+                    // A time stamp to the second goes into the name, so reruns do not clash.
                     string outputFile = Path.Combine(DestinationPath, Path.GetFileNameWithoutExtension(pstFile.FileName) + $"Compressed_{DateTime.Now:yyyyMMdd_HHmmss}.pst");
 
-                    // A file left with the same name is removed first, since Create needs a fresh
-                    // path.
-                    if (File.Exists(outputFile))
+                    // Create needs a fresh path; a file already there, such as the output of a file
+                    // with the same name that finished in the same second, is kept and the new name
+                    // gets a number.
+                    for (int copy = 1; File.Exists(outputFile); copy++)
                     {
-                        File.Delete(outputFile);
+                        outputFile = Path.Combine(DestinationPath, Path.GetFileNameWithoutExtension(pstFile.FileName) + $"Compressed_{DateTime.Now:yyyyMMdd_HHmmss} ({copy}).pst");
                     }
 
                     try
@@ -681,6 +681,12 @@ namespace PSTCompress.ViewModels
             }
             catch (Exception ex)
             {
+                // A folder that cannot be read counts as a failure, so the row shows that its items
+                // are missing.
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    gridRow.FailCount++;
+                });
                 CLogger.GetObject().WriteLog(ex.Message);
             }
         }
@@ -709,8 +715,8 @@ namespace PSTCompress.ViewModels
             string safeSubject = MakeSafeFileName(
                 string.IsNullOrWhiteSpace(msg.Subject) ? "No_Subject" : msg.Subject);
 
-            // Items with the same subject share a folder, so an attachment of the same name
-            // overwrites the earlier one.
+            // Items with the same subject share a folder; an attachment whose name is already taken
+            // there gets a number, so none overwrites an earlier one.
             string messageFolderPath = Path.Combine(attachmentBaseFolder, safeSubject);
 
             Directory.CreateDirectory(messageFolderPath);
@@ -739,11 +745,15 @@ namespace PSTCompress.ViewModels
                     string zipPath = Path.Combine(
                         messageFolderPath,
                         Path.GetFileNameWithoutExtension(safeFileName) + ".zip");
+                    for (int copy = 1; File.Exists(zipPath); copy++)
+                        zipPath = Path.Combine(messageFolderPath, $"{Path.GetFileNameWithoutExtension(safeFileName)} ({copy}).zip");
                     CreateZipFromBytes(zipPath, safeFileName, fileBytes);
                 }
                 else
                 {
                     string savePath = Path.Combine(messageFolderPath, safeFileName);
+                    for (int copy = 1; File.Exists(savePath); copy++)
+                        savePath = Path.Combine(messageFolderPath, $"{Path.GetFileNameWithoutExtension(safeFileName)} ({copy}){Path.GetExtension(safeFileName)}");
                     File.WriteAllBytes(savePath, fileBytes);
                 }
             }
@@ -1109,24 +1119,26 @@ namespace PSTCompress.ViewModels
 
                 case MapiItemType.Contact:
                     parts.Add("CONTACT");
+                    // Contacts carry no transport headers, so their fields come from the contact view.
+                    MapiContact contact = msg.ToMapiMessageItem() as MapiContact;
 
                     if (IsDupFieldSelected("Contact", "Full Name"))
                         parts.Add("NAME:" + NormalizeDuplicateValue(msg.Subject));
 
                     if (IsDupFieldSelected("Contact", "Email Address"))
-                        parts.Add("EMAIL:" + NormalizeDuplicateValue(msg.Headers?["Email1Address"]));
+                        parts.Add("EMAIL:" + NormalizeDuplicateValue(contact?.ElectronicAddresses?.Email1?.EmailAddress));
 
                     if (IsDupFieldSelected("Contact", "Mobile Number"))
-                        parts.Add("PHONE:" + NormalizeDuplicateValue(msg.Headers?["MobileTelephoneNumber"]));
+                        parts.Add("PHONE:" + NormalizeDuplicateValue(contact?.Telephones?.MobileTelephoneNumber));
 
                     if (IsDupFieldSelected("Contact", "Job Title"))
-                        parts.Add("JOB:" + NormalizeDuplicateValue(msg.Headers?["JobTitle"]));
+                        parts.Add("JOB:" + NormalizeDuplicateValue(contact?.ProfessionalInfo?.Title));
 
                     if (IsDupFieldSelected("Contact", "Company"))
-                        parts.Add("COMPANY:" + NormalizeDuplicateValue(msg.Headers?["CompanyName"]));
+                        parts.Add("COMPANY:" + NormalizeDuplicateValue(contact?.ProfessionalInfo?.CompanyName));
 
                     if (IsDupFieldSelected("Contact", "Birthday"))
-                        parts.Add("BIRTHDAY:" + NormalizeDuplicateValue(msg.Headers?["Birthday"]));
+                        parts.Add("BIRTHDAY:" + (contact?.Events?.Birthday.ToString("yyyy-MM-dd HH:mm:ss") ?? ""));
 
                     if (IsDupFieldSelected("Contact", "Categories"))
                         parts.Add("CAT:" + NormalizeDuplicateValue(msg.Categories != null ? string.Join(";", msg.Categories) : string.Empty));
@@ -1180,8 +1192,8 @@ namespace PSTCompress.ViewModels
                     if (IsDupFieldSelected("Task", "Body"))
                         parts.Add("BODY:" + NormalizeDuplicateValue(msg.Body));
 
-                    if (IsDupFieldSelected("Task", "Due Date"))
-                        parts.Add("DUE:" + NormalizeDuplicateValue(msg.Headers?["DueDate"]));
+                    if (IsDupFieldSelected("Task", "Due Date") && msg.ToMapiMessageItem() is MapiTask task)
+                        parts.Add("DUE:" + task.DueDate.ToString("yyyy-MM-dd HH:mm:ss"));
 
                     if (IsDupFieldSelected("Task", "Companies"))
                         parts.Add("COMPANY:" + NormalizeDuplicateValue(msg.Headers?["Companies"]));

@@ -271,7 +271,7 @@ namespace PSTCompress.ViewModels
             _selectedFiles = selectedFiles;
             _dictForFolderSelection = dictForFolderSelection;
             _destinationPath = destinationPath;
-            DestinationPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
+            DestinationPath = destinationPath;
 
             BackCommand = new RelayCommand(
                 o => MainViewModel.Instance.CurrentView = MainViewModel.Instance.HomePage
@@ -290,22 +290,23 @@ namespace PSTCompress.ViewModels
                             return;
                         }
 
-                        MainViewModel.Instance.SummaryPage = new SummaryViewModel(
-                      pstOnlyFiles, Nodes, _destinationPath, IsRemoveAttachments, IsRemoveAndSaveAttachments,
-                      IsCompressAttachments, IsRemoveAndCompressAttachments, EmptyDeletedItemsFolder, EmptyJunkItemsFolder);
-                        MainViewModel.Instance.CurrentView = MainViewModel.Instance.SummaryPage;
-
-                        if (string.IsNullOrWhiteSpace(DestinationPath))
+                        if (string.IsNullOrWhiteSpace(DestinationPath) || !Directory.Exists(DestinationPath))
                         {
-                            if (!Directory.Exists(DestinationPath))
+                            if (!string.IsNullOrWhiteSpace(DestinationPath))
                             {
                                 MessageBox.Show("Destination path is not available. Please connect the drive or select a valid path.", CToolDetails.ToolName, MessageBoxButton.OK, MessageBoxImage.Information);
                                 return;
                             }
                             MessageBox.Show("Please select destination path.", CToolDetails.ToolName, MessageBoxButton.OK, MessageBoxImage.Information);
+                            return;
                         }
+
+                        MainViewModel.Instance.SummaryPage = new SummaryViewModel(
+                      pstOnlyFiles, Nodes, _destinationPath, IsRemoveAttachments, IsRemoveAndSaveAttachments,
+                      IsCompressAttachments, IsRemoveAndCompressAttachments, EmptyDeletedItemsFolder, EmptyJunkItemsFolder);
+                        MainViewModel.Instance.CurrentView = MainViewModel.Instance.SummaryPage;
                     }
-                    catch (Exception ex) { }
+                    catch (Exception ex) { CLogger.GetObject().WriteLog(ex.Message, 308, ".ctor"); }
                 }
             );
             BrowseCommand = new RelayCommand(o =>
@@ -821,6 +822,7 @@ namespace PSTCompress.ViewModels
             if (checkedPaths.Count == 0)
             {
                 MessageBox.Show("No files selected for conversion. Please check at least one file.");
+                MainViewModel.Instance.CurrentView = this;
                 return;
             }
 

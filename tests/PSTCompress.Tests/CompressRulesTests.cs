@@ -23,9 +23,9 @@ namespace PSTCompress.Tests
             return viewModel;
         }
 
-        private static object Call(CompressViewModel viewModel, string method, MapiMessage message)
+        private static object Call(CompressViewModel viewModel, string method, params object[] arguments)
         {
-            return typeof(CompressViewModel).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(viewModel, new object[] { message });
+            return typeof(CompressViewModel).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(viewModel, arguments);
         }
 
         private static List<MapiMessage> Messages(params object[] messages)
@@ -52,12 +52,15 @@ namespace PSTCompress.Tests
             Assert.Equal(3 - kept.Length, counted);
         }
 
-        [Fact]
-        public void CalendarItemsThatDifferOnlyInTheirEndAreNotDuplicates()
+        [Theory]
+        [InlineData("IPM.Appointment", "Calendar", "End Date", "EndDate", "2024-03-06T10:00:00", "2024-03-06T11:00:00")]
+        [InlineData("IPM.Contact", "Contact", "Email Address", "Email1Address", "ann@example.com", "bob@example.com")]
+        [InlineData("IPM.Task", "Task", "Due Date", "DueDate", "2024-03-08T00:00:00", "2024-03-09T00:00:00")]
+        public void ItemsThatDifferOnlyInAChosenFieldAreNotDuplicates(string messageClass, string itemType, string field, string property, string value, string otherValue)
         {
-            object Appointment(string end) => new { MessageClass = "IPM.Appointment", Subject = "Review", StartDate = "2024-03-06T09:00:00", EndDate = end };
-            var items = Messages(Appointment("2024-03-06T10:00:00"), Appointment("2024-03-06T11:00:00"), Appointment("2024-03-06T10:00:00"));
-            var fields = new Dictionary<string, List<string>> { { "Calendar", new List<string> { "Subject", "Start Date", "End Date" } } };
+            object Item(string fieldValue) => new Dictionary<string, object> { ["MessageClass"] = messageClass, ["Subject"] = "Review", ["StartDate"] = "2024-03-06T09:00:00", [property] = fieldValue };
+            var items = Messages(Item(value), Item(otherValue), Item(value));
+            var fields = new Dictionary<string, List<string>> { { itemType, new List<string> { "Subject", "Start Date", field } } };
             CompressViewModel viewModel = WithOptions(("_selectedDuplicateFields", fields));
 
             var keys = items.Select(x => (string)Call(viewModel, "GetDuplicateKey", x)).ToList();
@@ -77,6 +80,22 @@ namespace PSTCompress.Tests
             Call(WithOptions(), "RemoveReplyText", message);
 
             Assert.Equal(trimmed, message.Body);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void SavedAttachmentsOfTheSameNameUnderOneSubjectAreAllKept(bool compress)
+        {
+            object Mail(byte data) => new { MessageClass = "IPM.Note", Subject = "Report", Attachments = new[] { new { FileName = "a.txt", Data = new[] { data } } } };
+            CompressViewModel viewModel = WithOptions(("_destinationPath", Path.GetDirectoryName(TestStore.Write())));
+
+            foreach (MapiMessage message in Messages(Mail(1), Mail(2)))
+            {
+                Call(viewModel, "SaveAttachments", message, "Mailbox.pst", compress);
+            }
+
+            Assert.Equal(2, Directory.GetFiles(Path.Combine(viewModel.DestinationPath, "Mailbox_Attachments", "Report")).Length);
         }
 
         [Fact]

@@ -118,8 +118,8 @@ namespace Aspose.Email.Mapi
         public MapiAttachmentCollection Attachments { get; }
 
         /// <summary>
-        /// A MapiCalendar, MapiTask or MapiJournal built from the stored dates, by SupportedType;
-        /// for other kinds the message itself.
+        /// A MapiCalendar, MapiTask or MapiJournal built from the stored dates, or a MapiContact
+        /// from the stored contact fields, by SupportedType; for other kinds the message itself.
         /// </summary>
         public IMapiMessageItem ToMapiMessageItem()
         {
@@ -132,6 +132,8 @@ namespace Aspose.Email.Mapi
                     return new MapiTask(startDate, Data.DueDate ?? DateTime.MinValue);
                 case MapiItemType.Journal:
                     return new MapiJournal(startDate);
+                case MapiItemType.Contact:
+                    return new MapiContact(Data);
                 default:
                     return this;
             }

@@ -75,6 +75,16 @@ namespace Aspose.Email.Storage.Pst
 
         public DateTime? DueDate { get; set; }
 
+        public string Email1Address { get; set; }
+
+        public string MobileTelephoneNumber { get; set; }
+
+        public string JobTitle { get; set; }
+
+        public string CompanyName { get; set; }
+
+        public DateTime? Birthday { get; set; }
+
         public Dictionary<string, string> Headers { get; set; } = new Dictionary<string, string>();
 
         public string[] Categories { get; set; } = new string[0];
