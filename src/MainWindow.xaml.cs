@@ -30,8 +30,8 @@ namespace PSTCompress
             this.MinHeight = Math.Min(790, workArea.Height);
             this.MinWidth = Math.Min(850, workArea.Width);
             // Set the window title dynamically
-            this.Title = CToolDetails.ToolTile;
-            Title = CToolDetails.ToolTile;
+            this.Title = CToolDetails.ToolTitle;
+            Title = CToolDetails.ToolTitle;
             // Falls back to a new MainViewModel only when Instance is null; later calls use
             // MainViewModel.Instance directly and assume it is set by then.
             this.DataContext = MainViewModel.Instance ?? new MainViewModel();
@@ -80,7 +80,7 @@ namespace PSTCompress
             {
                 MessageBoxResult result = MessageBox.Show(
                     "Are you sure you want to exit from the application?",
-                    CToolDetails.ToolTile,
+                    CToolDetails.ToolTitle,
                     MessageBoxButton.YesNo,
                     MessageBoxImage.Question);
 

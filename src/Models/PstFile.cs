@@ -19,7 +19,7 @@ namespace PSTCompress.Models
         /// <summary>
         /// The password the store accepted, kept for a protected PST.
         /// </summary>
-        public string Passwordnew { get; set; }
+        public string Password { get; set; }
 
         public bool IsSelected
         {

@@ -7,7 +7,7 @@ namespace PSTCompress.ToolDetails
     /// </summary>
     public class CToolDetails
     {
-        public static string ToolTile { get; } = "NorbeFen";
+        public static string ToolTitle { get; } = "NorbeFen";
         public CToolDetails() { }
 
         /// <summary>

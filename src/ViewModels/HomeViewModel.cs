@@ -143,7 +143,7 @@ namespace PSTCompress.ViewModels
                                             {
                                                 // The password is kept only after the store accepts
                                                 // it; the later step uses it to open the file.
-                                                fileItem.Passwordnew = password;
+                                                fileItem.Password = password;
                                             }
                                         }
                                     }
@@ -242,7 +242,7 @@ namespace PSTCompress.ViewModels
                                             }
                                             else
                                             {
-                                                fileItem.Passwordnew = password;
+                                                fileItem.Password = password;
                                             }
                                         }
                                     }

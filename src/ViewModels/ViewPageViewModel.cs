@@ -861,7 +861,7 @@ namespace PSTCompress.ViewModels
                             if (isValidLicense == LicenseApi.ItemStatus.LimitExceeded)
                             {
                                 MessageBox.Show(result,
-                                    CToolDetails.ToolTile ?? "NorbeFen",
+                                    CToolDetails.ToolTitle ?? "NorbeFen",
                                     MessageBoxButton.OK,
                                     MessageBoxImage.Information);
                                 break;
@@ -992,7 +992,7 @@ namespace PSTCompress.ViewModels
                         convertMsg = $"Conversion completed successfully. {successCount} of {totalConvert} file(s) converted.";
                     else
                         convertMsg = $"Conversion completed with issues. {successCount} succeeded, {failedCount} failed out of {totalConvert}.";
-                    MessageBox.Show(convertMsg, CToolDetails.ToolTile,
+                    MessageBox.Show(convertMsg, CToolDetails.ToolTitle,
                         MessageBoxButton.OK,
                         failedCount == 0 ? MessageBoxImage.Information : MessageBoxImage.Warning);
                     resultVM.SwitchToCloseMode();

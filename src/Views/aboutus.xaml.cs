@@ -13,7 +13,7 @@ public partial class aboutus : Window
     public aboutus()
     {
         InitializeComponent();
-        this.Title = CToolDetails.ToolTile;
+        this.Title = CToolDetails.ToolTitle;
         // The version suffix is fixed text here and is not read from the assembly.
         ToolName.Text = CToolDetails.ToolName + " v1.0.0.1";
 

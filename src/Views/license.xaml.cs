@@ -40,7 +40,7 @@ namespace PSTCompress.Views
                     string key = tbLicenseKey.Text.Trim();
                     if (string.IsNullOrEmpty(key))
                     {
-                        MessageBox.Show("Please select a valid file path.", CToolDetails.ToolTile, MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show("Please select a valid file path.", CToolDetails.ToolTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
                     }
                     LicenseController licenseController = new LicenseController(CToolDetails.ToolId, CToolDetails.ToolName);
@@ -54,7 +54,7 @@ namespace PSTCompress.Views
                     }
                     else
                     {
-                        var result = MessageBox.Show("License activated successfully.\n\nDo you want to restart the application now?", CToolDetails.ToolTile, MessageBoxButton.YesNo, MessageBoxImage.Information);
+                        var result = MessageBox.Show("License activated successfully.\n\nDo you want to restart the application now?", CToolDetails.ToolTitle, MessageBoxButton.YesNo, MessageBoxImage.Information);
 
                         if (result == MessageBoxResult.Yes)
                         {
@@ -88,7 +88,7 @@ namespace PSTCompress.Views
                     // existence here, not only one picked with Browse.
                     if (string.IsNullOrEmpty(key) || !System.IO.File.Exists(key))
                     {
-                        MessageBox.Show("Please select a valid file path.", CToolDetails.ToolTile, MessageBoxButton.OK, MessageBoxImage.Warning);
+                        MessageBox.Show("Please select a valid file path.", CToolDetails.ToolTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
                         return;
                     }
 
@@ -103,7 +103,7 @@ namespace PSTCompress.Views
                     }
                     else
                     {
-                        var result = MessageBox.Show("License activated successfully.\n\nDo you want to restart the application now?", CToolDetails.ToolTile,  MessageBoxButton.YesNo, MessageBoxImage.Information);
+                        var result = MessageBox.Show("License activated successfully.\n\nDo you want to restart the application now?", CToolDetails.ToolTitle,  MessageBoxButton.YesNo, MessageBoxImage.Information);
 
                         if (result == MessageBoxResult.Yes)
                         {
