@@ -31,7 +31,6 @@ namespace PSTCompress
             this.MinWidth = Math.Min(850, workArea.Width);
             // Set the window title dynamically
             this.Title = CToolDetails.ToolTitle;
-            Title = CToolDetails.ToolTitle;
             // Falls back to a new MainViewModel only when Instance is null; later calls use
             // MainViewModel.Instance directly and assume it is set by then.
             this.DataContext = MainViewModel.Instance ?? new MainViewModel();

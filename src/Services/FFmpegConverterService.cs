@@ -64,7 +64,7 @@ namespace PSTCompress.Services
             // GetDirectoryName returns null or empty for a bare file name, which is written to the
             // current folder, so no folder is created for it.
             if (!string.IsNullOrEmpty(outputDir) && !Directory.Exists(outputDir))
-                Directory.CreateDirectory(outputDir!);
+                Directory.CreateDirectory(outputDir);
 
             // Extension without the dot decides the codec branch; an output with no extension
             // falls to the default libx264 branch.

@@ -115,7 +115,8 @@ namespace PSTCompress.ViewModels
             Application.Current.Dispatcher.Invoke(() =>
             {
                 ProcessedFiles.Clear();
-                // ✅ USE EXACT SAME FILTER
+                // The same filter as the file loop in ProcessCompressAsync, so each processed file
+                // has a row.
                 var filesToProcess = _selectedFiles
                     .Where(x => x.IsSelected && x.Kind == FileKind.Pst);
 
@@ -356,7 +357,7 @@ namespace PSTCompress.ViewModels
                             }
                         }
 
-                        // ✅ IMPORTANT: Let Aspose release file lock completely
+                        // Lets Aspose release the file lock completely
                         GC.Collect();
                         GC.WaitForPendingFinalizers();
                         GC.Collect();
@@ -564,8 +565,7 @@ namespace PSTCompress.ViewModels
                         if (version == ToolVersion.TrialVersion && processedItemsInFolder >= 20)
                             break;
 
-                        var token = _cts.Token;
-                        token.ThrowIfCancellationRequested();
+                        _cts.Token.ThrowIfCancellationRequested();
 
                         using (MapiMessage msg = inputPst.ExtractMessage(messageInfo))
                         {
@@ -1060,14 +1060,12 @@ namespace PSTCompress.ViewModels
         /// </summary>
         private long GetSizeLimitBytes()
         {
-            double value = _fileSizeValue;
-
             if (_fileSizeUnit.Equals("GB", StringComparison.OrdinalIgnoreCase))
             {
-                return (long)(value * 1024 * 1024 * 1024);
+                return (long)(_fileSizeValue * 1024 * 1024 * 1024);
             }
 
-            return (long)(value * 1024 * 1024);
+            return (long)(_fileSizeValue * 1024 * 1024);
         }
 
         private string GetDuplicateKey(MapiMessage msg)

@@ -241,9 +241,6 @@ namespace PSTCompress.ViewModels
             _selectedFiles = selectedFiles;
             _nodes = nodes;
             _destinationPath = destinationPath;
-            // SelectedDateRange reads the same field it writes, so this assignment leaves the
-            // field as it already was, null on construction.
-            _selectedDateRange = SelectedDateRange;
             _isRemoveAttachments = isRemoveAttachments;
             _isRemoveAndSaveAttachments = isRemoveAndSaveAttachments;
             _isCompressAttachments = isCompressAttachments;

@@ -333,7 +333,7 @@ namespace PSTCompress.ViewModels
                         DestinationPath = selectedPath;
                     }
                 }
-                catch (Exception ex) { CLogger.GetObject().WriteLog(ex.Message, 395, ".ctor"); ; }
+                catch (Exception ex) { CLogger.GetObject().WriteLog(ex.Message, 395, ".ctor"); }
             });
             LoadSelectedFilesInTreeView();
             foreach (PstFile video in _selectedFiles.Where(f => f.Kind == FileKind.Video))
@@ -397,7 +397,7 @@ namespace PSTCompress.ViewModels
                     SelectedBitrate = selectedValue;
                     foreach (var bitem in BitrateOptions)
                     {
-                        if ((object)bitem != (object)item && bitem.IsSelected)
+                        if (bitem != item && bitem.IsSelected)
                         {
                             bitem.IsSelected = false; // Deselect others for UI consistency
                         }
@@ -880,7 +880,7 @@ namespace PSTCompress.ViewModels
                     string sourceFormat = Path.GetExtension(video.Path)?.TrimStart('.') ?? "UNKNOWN";
                     string videoFileName = video.FileName ?? "UnknownVideo";
 
-                    var result_config = new ConversionResult
+                    var conversionResult = new ConversionResult
                     {
                         FileName = videoFileName,
                         FilePath = video.Path,
@@ -890,25 +890,24 @@ namespace PSTCompress.ViewModels
                         SourceFormat = sourceFormat.ToUpperInvariant(),
                         TargetFormat = SelectedFormat.ToUpperInvariant()
                     };
-                    resultVM.Results.Add(result_config);
+                    resultVM.Results.Add(conversionResult);
 
                     var progress = new Progress<int>(value =>
                     {
-                        result_config.Progress = value;
+                        conversionResult.Progress = value;
                     });
 
                     string finalOutputName = Path.GetFileNameWithoutExtension(videoFileName) + "." + (SelectedFormat ?? "mp4");
-                    string destinationFolder = string.IsNullOrWhiteSpace(DestinationPath)
+                    string outputPath = string.IsNullOrWhiteSpace(DestinationPath)
                         ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Desktop), finalOutputName)
                         : Path.Combine(DestinationPath, finalOutputName);
 
-                    string outputPath = destinationFolder;
                     outputPath = GetUniqueOutputPath(outputPath);
 
                     bool usingTempFolder = false;
                     string convertTargetPath = outputPath;
 
-                    result_config.DestinationPath = convertTargetPath;
+                    conversionResult.DestinationPath = convertTargetPath;
 
                     if (IsAudioSelected)
                     {
@@ -919,8 +918,8 @@ namespace PSTCompress.ViewModels
 
                             if (!hasAudioTrack)
                             {
-                                result_config.Status = "Failed";
-                                result_config.Progress = 0;
+                                conversionResult.Status = "Failed";
+                                conversionResult.Progress = 0;
                                 CLogger.GetObject().WriteLog(
                                     $"{videoFileName}: No audio track found, cannot extract audio.",
                                     1004, "ConvertVideosAsync");
@@ -954,14 +953,14 @@ namespace PSTCompress.ViewModels
                             File.Move(convertTargetPath, outputPath);
                         }
 
-                        result_config.Status = "Success";
-                        result_config.Progress = 100;
+                        conversionResult.Status = "Success";
+                        conversionResult.Progress = 100;
 
                     }
                     catch (OperationCanceledException)
                     {
-                        result_config.Status = "Aborted by User";
-                        result_config.Progress = 0;
+                        conversionResult.Status = "Aborted by User";
+                        conversionResult.Progress = 0;
                         aborted = true;
                         break;
                     }
@@ -976,8 +975,8 @@ namespace PSTCompress.ViewModels
                             $"Conversion failed for {videoFileName}: {exConv}",
                             1051, "ConvertVideosAsync");
 
-                        result_config.Status = "Failed";
-                        result_config.Progress = 0;
+                        conversionResult.Status = "Failed";
+                        conversionResult.Progress = 0;
                     }
                 }
 
